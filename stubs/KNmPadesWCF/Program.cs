@@ -144,7 +144,8 @@ namespace KNmPadesWCF
 
     /// <summary>
     /// Mono's fault replies carry no RelatesTo header, so the client would never match them: the
-    /// fault is built here from the exception's message and tied to the request's MessageId.
+    /// fault is built here from the exception's message and tied to the request's MessageId. Its
+    /// code is named, since Mono can't write the empty name of the default one.
     /// </summary>
     public class Fallas : IErrorHandler, IServiceBehavior
     {
