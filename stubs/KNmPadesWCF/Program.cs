@@ -10,7 +10,6 @@ using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
 using System.ServiceModel.Dispatcher;
-using System.Xml;
 using KNmPadesBD.ServiceReference;
 
 namespace KNmPadesWCF
@@ -177,11 +176,6 @@ namespace KNmPadesWCF
         public ConArreglos(OperationDescription operacion) : base(operacion) { }
 
         public override XmlObjectSerializer CreateSerializer(Type type, string name, string ns, IList<Type> knownTypes)
-        {
-            return new DataContractSerializer(type, name, ns, knownTypes.Concat(new[] { typeof(object[]) }));
-        }
-
-        public override XmlObjectSerializer CreateSerializer(Type type, XmlDictionaryString name, XmlDictionaryString ns, IList<Type> knownTypes)
         {
             return new DataContractSerializer(type, name, ns, knownTypes.Concat(new[] { typeof(object[]) }));
         }
