@@ -47,21 +47,15 @@ namespace KNmPadesBD
             catch (FaultException ex) { throw new COMException(ex.Message); }
             catch (CommunicationException ex)
             {
-                // On a dropped connection or timeout the update is sent once more after
-                // reconnecting; a failure in the retry is not caught here and escapes as the raw
-                // exception.
+                // On a dropped connection the update is sent once more after reconnecting; a
+                // failure in the retry is not caught here and escapes as the raw exception. After a
+                // timeout the server may already have applied it, so it is not sent again.
                 InicializaServer();
                 var retorno = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (retorno == null) return DBNull.Value;
                 return retorno;
             }
-            catch (TimeoutException ex)
-            {
-                InicializaServer();
-                var retorno = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (retorno == null) return DBNull.Value;
-                return retorno;
-            }
+            catch (TimeoutException ex) { throw new COMException(ex.GetType().FullName + Message); }
             catch (Exception ex) { throw new COMException(ex.GetType().FullName + ex.Message); }
         }
 
@@ -295,7 +289,7 @@ namespace KNmPadesBD
             }
             catch (FaultException ex) { throw new COMException(ex.Message); }
             catch (CommunicationException ex) { InicializaServer(); var pDataIn = (object[])pDataIN; object[] pDataOut; var retorno = com.EjecutarSQL(pDataIn, out pDataOut, out pStError); pDataOUT = pDataOut; return retorno; }
-            catch (TimeoutException ex) { InicializaServer(); var pDataIn = (object[])pDataIN; object[] pDataOut; var retorno = com.EjecutarSQL(pDataIn, out pDataOut, out pStError); pDataOUT = pDataOut; return retorno; }
+            catch (TimeoutException ex) { throw new COMException(ex.GetType().FullName + "  " + Message); }
             catch (Exception ex) { throw new COMException(ex.GetType().FullName + "  " + ex.Message); }
         }
         private void InicializaServer()

@@ -1,5 +1,8 @@
 using System;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
+using System.Threading;
 using KNmPadesBD;
 using Xunit;
 
@@ -186,6 +189,27 @@ public class ReconexionTests
             Assert.Throws<COMException>(() => otro.Generic(new object[] { "a" }, out _));
             Assert.Throws<COMException>(() => otro.Generic(new object[] { "a" }, out _));
             otro.Dispose();
+        }
+        finally { servidor.Dispose(); }
+    }
+
+    [Fact]
+    public void TrasUnTimeout_NoSeReenvianLasActualizaciones()
+    {
+        var servidor = new Servidor();
+        try
+        {
+            using KNmPades lotes = servidor.Cliente(), sql = servidor.Cliente();
+            foreach (var kn in new[] { lotes, sql })
+                ((IContextChannel)typeof(KNmPades).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(kn)).OperationTimeout = TimeSpan.FromSeconds(1);
+            servidor.Demorar(2000);
+            object owner = null;
+            Assert.Contains("TimeoutException", Assert.Throws<COMException>(() => lotes.AS_ApplyUpdates("prov", new object[] { "lote" }, 0, out _, ref owner)).Message);
+            Assert.Contains("TimeoutException", Assert.Throws<COMException>(() => sql.EjecutarSQL(new object[] { "update t" }, out _, out _)).Message);
+            servidor.Demorar(0);
+            // The stand-in loses a connection opened while it is still in a slow call: wait for those to end.
+            Thread.Sleep(3000);
+            Assert.Equal(0, sql.EjecutarSQL(new object[] { "select 1" }, out _, out _));
         }
         finally { servidor.Dispose(); }
     }

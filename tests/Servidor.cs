@@ -62,6 +62,15 @@ public sealed class Servidor : IDisposable
         return false;
     }
 
+    /// <summary>
+    /// Makes each later reply of the stand-in wait this many milliseconds.
+    /// </summary>
+    public void Demorar(int milisegundos)
+    {
+        proceso.StandardInput.WriteLine(milisegundos);
+        Assert.True(Imprimio("Demora " + milisegundos));
+    }
+
     public void Dispose()
     {
         proceso.StandardInput.Close();

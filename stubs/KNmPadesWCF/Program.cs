@@ -1,6 +1,7 @@
 // Stand-in for the WCF application server behind IKNmPadesWCF, which can't be had here: a plain
 // console host run with Mono that answers from what it receives, with one service instance per
-// session. Start: mono KNmPadesWCF.exe PORT USER PASSWORD; it runs until its standard input closes.
+// session. Start: mono KNmPadesWCF.exe PORT USER PASSWORD; it runs until its standard input closes,
+// and a number read there makes each later reply wait that many milliseconds, as a slow server.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -18,6 +19,7 @@ namespace KNmPadesWCF
     public class Servidor : IKNmPadesWCF
     {
         public static string Usuario, Clave;
+        public static int Demora;
         private bool iniciada;
         private readonly List<string> proveedores = new List<string>();
 
@@ -27,6 +29,7 @@ namespace KNmPadesWCF
         private void Entrada(string operacion, params object[] valores)
         {
             Console.WriteLine(operacion + " " + Texto(valores));
+            System.Threading.Thread.Sleep(Demora);
             if (!iniciada && operacion != "ProgramLogin")
                 throw new FaultException("Sesión no iniciada");
         }
@@ -198,7 +201,10 @@ namespace KNmPadesWCF
             host.Description.Behaviors.Add(new Fallas());
             host.Open();
             Console.WriteLine("KNmPadesWCF escuchando en " + endpoint.Address);
-            while (Console.ReadLine() != null) { }
+            string linea;
+            while ((linea = Console.ReadLine()) != null)
+                if (int.TryParse(linea, out Servidor.Demora))
+                    Console.WriteLine("Demora " + linea);
             host.Abort();
         }
     }
