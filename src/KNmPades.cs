@@ -188,8 +188,8 @@ namespace KNmPadesBD
                 return retorno;
             }
             catch (FaultException ex) { throw new COMException(ex.Message); }
-            catch (CommunicationException ex) { p_data_out = 0; p_txtError = ex.Message; return 0; }
-            catch (TimeoutException ex) { p_data_out = 0; p_txtError = ex.Message; return 0; }
+            catch (CommunicationException ex) { p_data_out = 0; p_txtError = ex.Message; return 1; }
+            catch (TimeoutException ex) { p_data_out = 0; p_txtError = ex.Message; return 1; }
             catch (Exception ex) { throw new COMException(ex.Message); }
         }
 
@@ -295,7 +295,8 @@ namespace KNmPadesBD
         private void InicializaServer()
         {
             // Set_Appserver must have been called before, since it is the only place g_valueA and
-            // g_valueB are set; a new channel replaces the old one, which is not closed here.
+            // g_valueB are set; a new channel replaces the old one, which is aborted here.
+            ((IClientChannel)this.com).Abort();
             Set_Appserver(g_valueA, g_valueB);
 
             // Reconnect replays the last credentials captured by ProgramLogin (g_data_in), so a
@@ -322,7 +323,12 @@ namespace KNmPadesBD
                 if (((IClientChannel)this.com).State == CommunicationState.Faulted)
                     ((IClientChannel)this.com).Abort();
                 else
-                    ((IClientChannel)this.com).Close();
+                {
+                    try
+                    { ((IClientChannel)this.com).Close(); }
+                    catch (CommunicationException) { ((IClientChannel)this.com).Abort(); }
+                    catch (TimeoutException) { ((IClientChannel)this.com).Abort(); }
+                }
             }
         }
     }
