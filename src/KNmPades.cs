@@ -27,8 +27,8 @@ namespace KNmPadesBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_servidor;
+        private string g_puerto;
         string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         #endregion Variables Globales
@@ -294,10 +294,10 @@ namespace KNmPadesBD
         }
         private void InicializaServer()
         {
-            // Set_Appserver must have been called before, since it is the only place g_valueA and
-            // g_valueB are set; a new channel replaces the old one, which is aborted here.
+            // Set_Appserver must have been called before, since it is the only place g_servidor and
+            // g_puerto are set; a new channel replaces the old one, which is aborted here.
             ((IClientChannel)this.com).Abort();
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
 
             // Reconnect replays the last credentials captured by ProgramLogin (g_data_in), so a
             // retry only works after one login attempt has run on this instance. A login result of
@@ -308,8 +308,8 @@ namespace KNmPadesBD
 
         public void Set_Appserver(string valueA, string valueB)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = valueA;
+            g_puerto = valueB;
             this.com = new ServiceWrapper<ServiceReference.IKNmPadesWCF>(valueA, valueB).Channel;
         }
 
