@@ -255,8 +255,7 @@ namespace KNmPadesBD
             try
             {
                 var parametros = (object[])pDataIN;
-                var respuesta = com.GenerarRMT(parametros);
-                return respuesta;
+                return com.GenerarRMT(parametros);
             }
             catch (FaultException ex) { throw new COMException(ex.Message); }
             catch (CommunicationException ex) { throw new COMException(ex.GetType().FullName + "  " + Message); }
